@@ -1,0 +1,31 @@
+namespace Torritix.Remediation.Agent.Common.DataModels
+{
+    public enum Hour
+    {
+        NA = 0,
+
+        One = 1,
+
+        Two = 2,
+
+        Three = 3,
+
+        Four = 4,
+
+        Five = 5,
+
+        Six = 6,
+
+        Seven = 7,
+
+        Eight = 8,
+
+        Nine = 9,
+
+        Ten = 10,
+
+        Eleven = 11,
+
+        Twelve = 12
+    }
+}

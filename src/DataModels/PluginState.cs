@@ -1,0 +1,19 @@
+namespace Torritix.Remediation.Agent.Common.DataModels
+{
+    public enum PluginState
+    {
+        None,
+
+        Starting,
+
+        Active,
+
+        Stopped,
+
+        NoPolicy,
+
+        Disabled,
+
+        NoRules
+    }
+}

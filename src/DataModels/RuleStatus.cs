@@ -1,0 +1,11 @@
+namespace Torritix.Remediation.Agent.Common.DataModels
+{
+    public enum RuleStatus
+    {
+        None,
+
+        Started,
+
+        Completed
+    }
+}

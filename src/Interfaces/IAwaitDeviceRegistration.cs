@@ -1,0 +1,7 @@
+namespace Torritix.Remediation.Agent.Common.Interfaces
+{
+    public interface IAwaitDeviceRegistration
+    {
+        void OnDeviceRegistrationComplete(object sender, DeviceRegistrationCompletedEventArgs args);
+    }
+}

@@ -1,0 +1,9 @@
+namespace Torritix.Remediation.Agent.Common.Interfaces
+{
+    public interface IRetryCalculator
+    {
+        int CalculateNextRetry();
+
+        void Reset();
+    }
+}
