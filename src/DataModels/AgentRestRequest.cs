@@ -1,4 +1,3 @@
-using Torritix.Client.Framework.Plugin.Communication;
 using RestSharp;
 using System;
 using System.Collections.Generic;

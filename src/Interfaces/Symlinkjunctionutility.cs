@@ -1,5 +1,4 @@
 using System.Security.Principal;
-using DevTrustHelper;
 
 namespace Torritix.Remediation.Agent.Common.Interfaces
 {

@@ -72,5 +72,22 @@ namespace Torritix.Remediation.Agent.Common.Interop
         /// <returns></returns>
         [DllImport("Secur32.dll")]
         public static extern uint LsaGetLogonSessionData(IntPtr luid, out IntPtr ppLogonSessionData);
+
+        /// <summary>
+        /// Retrieves the connected state of the local system.
+        /// </summary>
+        /// <param name="lpdwFlags"></param>
+        /// <param name="dwReserved"></param>
+        /// <returns></returns>
+        [DllImport("wininet.dll", SetLastError = true)]
+        internal static extern bool InternetGetConnectedState(out int lpdwFlags, int dwReserved);
+
+        /// <summary>
+        /// Attempts to make a connection to the Internet.
+        /// </summary>
+        /// <param name="dwReserved"></param>
+        /// <returns></returns>
+        [DllImport("wininet.dll", SetLastError = true)]
+        internal static extern uint InternetAttemptConnect(uint dwReserved);
     }
 }

@@ -1,6 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
 using Torritix.Client.Framework.Common;
-using Torritix.Client.Framework.Common.Enumerations;
 using Torritix.Client.Framework.Interfaces;
 using Torritix.Client.Framework.Plugin.Communication.Rest;
 using Torritix.Remediation.Agent.Common;

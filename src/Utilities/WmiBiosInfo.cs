@@ -6,9 +6,11 @@
  */
 using System;
 using System.Linq;
+using System.Management;
 using System.Xml.Serialization;
 using Torritix.Remediation.Agent.Common.Interfaces;
 using Torritix.Client.Framework.Common;
+using Torritix.Client.Framework.Helper;
 
 namespace Torritix.Remediation.Agent.Common.Utilities
 {
@@ -130,6 +132,35 @@ namespace Torritix.Remediation.Agent.Common.Utilities
         public static WmiBiosInfo Discover(string computerName)
         {
             return Instance.Discover(computerName);
+        }
+    }
+
+    public class WmiBiosInfoWindows : IWmiBiosInfo
+    {
+        public WmiBiosInfo Discover()
+        {
+            return this.Discover(".");
+        }
+
+        public WmiBiosInfo Discover(string computerName)
+        {
+            using (WmiHelper wmi = new WmiHelper(@"root\cimv2", "Win32_BIOS", computerName))
+            {
+                using (ManagementObjectCollection.ManagementObjectEnumerator moEnumerator = wmi.Collection?.GetEnumerator())
+                {
+                    if (moEnumerator != null && moEnumerator.MoveNext())
+                        return new WmiBiosInfo()
+                        {
+                            Name = WmiHelper.GetProp(moEnumerator.Current, "Name"),
+                            Manufacturer = WmiHelper.GetProp(moEnumerator.Current, "Manufacturer"),
+                            SerialNumber = WmiHelper.GetProp(moEnumerator.Current, "SerialNumber"),
+                            Version = WmiHelper.GetProp(moEnumerator.Current, "Version"),
+                            SMBiosVersion = WmiHelper.GetProp(moEnumerator.Current, "SMBIOSBIOSVersion")
+                        };
+                }
+            }
+
+            return null;
         }
     }
 }

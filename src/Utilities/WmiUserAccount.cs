@@ -84,7 +84,7 @@ namespace Torritix.Remediation.Agent.Common.Utilities
         public WmiUserAccount Discover(string computerName, string domain, string userName)
         {
             WmiUserAccount account = new WmiUserAccount();
-            using (WmiHelper wmi = new WmiHelper(@"root\cimv2", "Win32_UserAccount", "."))
+            using (WmiHelper wmi = new WmiHelper(@"root\cimv2", "Win32_UserAccount", computerName))
             {
                 if (wmi.Collection != null)
                 {

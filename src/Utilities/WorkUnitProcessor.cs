@@ -86,7 +86,7 @@ namespace Torritix.Remediation.Agent.Common.Utilities
             _immediateProcessingRequestPending = false;
             RetryCalculator = retryCalculator;
             InternalTimer = internalTimer;
-
+            InternalTimer.FireHandler += ProcessWorkUnits;
         }
 
         /// <summary>
