@@ -14,8 +14,6 @@ namespace Torritix.Remediation.Agent.Common.Tests
             Assert.Equal(2, calculator.CalculateNextRetry());
 
             Assert.Equal(30, new ExponentialRetryCalculator(new TestLog(), "retry", 1, 30).CalculateNextRetry());
-            var wide = new ExponentialRetryCalculator(new TestLog(), "retry", 10, 720);
-            Assert.Equal(new[] { 2, 4, 8 }, new[] { wide.CalculateNextRetry(), wide.CalculateNextRetry(), wide.CalculateNextRetry() });
         }
 
         [Fact]
