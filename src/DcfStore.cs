@@ -93,11 +93,6 @@ namespace Torritix.Remediation.Agent.Common
                 log.Trace("DcfStoreGetServiceTag: Manufacturer is Torritix");
                 serviceTag = biosData.SerialNumber;
             }
-            else if (computerinfo.Manufacturer?.ToUpper().StartsWith("MICROSOFT") == true)
-            {
-                log?.Info("GetServiceTag: Manufacturer is Microsoft Corporation");
-                serviceTag = "4KHSMR2";
-            }
             else
             {
                 if (string.IsNullOrEmpty(biosData.SerialNumber) && string.IsNullOrEmpty(computerinfo.Manufacturer))

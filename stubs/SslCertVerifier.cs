@@ -1,6 +1,7 @@
 // Stand-in for the agent framework's certificate pinning (Torritix.Client.Framework.Security):
-// a server chain is accepted only when the SHA-256 of its root's SubjectPublicKeyInfo, in
-// lower-case hex, is one of the trusted root hashes.
+// a server chain is accepted only when it has no error other than its root not being trusted
+// by this machine (a pinned root need not be in the machine's store), and the SHA-256 of its
+// root's SubjectPublicKeyInfo, in lower-case hex, is one of the trusted root hashes.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -54,7 +55,12 @@ namespace Torritix.Client.Framework.Security
 
         public bool ValidateServerCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
-            X509Certificate2 root = chain?.ChainElements.LastOrDefault()?.Certificate;
+            if ((sslPolicyErrors & ~SslPolicyErrors.RemoteCertificateChainErrors) != SslPolicyErrors.None
+                || chain == null || chain.ChainStatus.Any(status => (status.Status & ~X509ChainStatusFlags.UntrustedRoot) != X509ChainStatusFlags.NoError))
+            {
+                return false;
+            }
+            X509Certificate2 root = chain.ChainElements.LastOrDefault()?.Certificate;
             if (root == null)
             {
                 return false;

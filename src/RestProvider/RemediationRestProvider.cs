@@ -201,6 +201,7 @@ namespace Torritix.Remediation.Agent.Common.RestProvider
                 if (string.IsNullOrEmpty(apiPath))
                 {
                     Logger.Error($"{nameof(RegistrationServiceApiAsync)}: API Path is empty");
+                    return null;
                 }
 
                 RestRequest request = new RestRequest(apiPath, Method.POST);

@@ -1,6 +1,6 @@
 /*
- * Opens registry keys under HKEY_LOCAL_MACHINE through one RegistryKey wrapper that the factory
- * creates and hands back as IRegistryKey.
+ * Opens registry keys under HKEY_LOCAL_MACHINE through a new RegistryKey wrapper for each call,
+ * handed back as IRegistryKey.
  */
 using Torritix.Remediation.Agent.Common.Interfaces;
 using Microsoft.Win32;
@@ -12,17 +12,11 @@ namespace Torritix.Remediation.Agent.Common.Utilities
     /// </summary>
     public class RegistryKeyFactory : IRegistryKeyFactory
     {
-        // Store registry key object
-        private RegistryKey _registryKey;
-
         /// <summary>
         /// Initializes a new instance of the <see cref="RegistryKeyFactory"/> class
         /// </summary>
         public RegistryKeyFactory()
         {
-            // One wrapper is created per factory, and OpenKey always opens and returns this same
-            // instance.
-            _registryKey = new RegistryKey();
         }
 
         /// <summary>
@@ -33,12 +27,11 @@ namespace Torritix.Remediation.Agent.Common.Utilities
         /// <returns>IRegistryKey instance</returns>
         public IRegistryKey OpenKey(string subKey = null, RegistryView view = RegistryView.Registry64)
         {
-            // Because the wrapper refuses a second Open while it already holds a key, and refuses
-            // any use after it is disposed, OpenKey succeeds at most once per factory instance,
-            // unless an Open failed on a missing sub-key.
-            _registryKey.Open(RegistryHive.LocalMachine, subKey, view);
+            // Each call opens a new wrapper, so the caller may dispose it without affecting later calls.
+            var registryKey = new RegistryKey();
+            registryKey.Open(RegistryHive.LocalMachine, subKey, view);
 
-            return _registryKey;
+            return registryKey;
         }
 
     }

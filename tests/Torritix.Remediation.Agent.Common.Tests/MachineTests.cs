@@ -63,7 +63,7 @@ namespace Torritix.Remediation.Agent.Common.Tests
             _machine.Lay("sys/class/dmi/id/sys_vendor", "Torritix Inc.\n");
             Assert.Equal("7XK2Q13", store.GetServiceTag(null, log));
             _machine.Lay("sys/class/dmi/id/sys_vendor", "Microsoft Corporation\n");
-            Assert.Equal("4KHSMR2", store.GetServiceTag(null, log));
+            Assert.Equal("MRS-7XK2Q13", store.GetServiceTag(null, log));
             _machine.Lay("sys/class/dmi/id/sys_vendor", "LENOVO\n");
             Assert.Equal("LEN-7XK2Q13", store.GetServiceTag(null, log));
             _machine.Lay("sys/class/dmi/id/sys_vendor", "Framework Computer\n");

@@ -210,6 +210,7 @@ namespace Torritix.Remediation.Agent.Common.Tests
             Assert.Equal("TAG", JsonConvert.DeserializeObject<RegisterDeviceRequest>((string)json["body"]).DeviceProperties.ServiceTag);
 
             Assert.Null(await provider.RegistrationServiceApiAsync("", request, CancellationToken.None, Resources.RegisterDevicePath));
+            Assert.Null(await provider.RegistrationServiceApiAsync("dXNlcjpwYXNz", request, CancellationToken.None, ""));
         }
 
         [Fact]
