@@ -195,7 +195,7 @@ namespace Torritix.Remediation.Agent.Common.PathIntegrity
                         {
                             // Validate children
                             WinEvtLogger.WriteEventLog(EventLogEntryType.Information, "Corrected a symlink/junction for path: " + filePath);
-                            if (validateChildren == true)
+                            if (validateChildren == true && Directory.Exists(filePath))
                             {
                                 pathExists = IsChildPathSymlinkJunction(filePath);
                             }
