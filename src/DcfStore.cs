@@ -137,7 +137,7 @@ namespace Torritix.Remediation.Agent.Common
 
                 if (ValidationUtils.IsNotNull(store))
                 {
-                    store.Open(OpenFlags.OpenExistingOnly | OpenFlags.ReadWrite);
+                    store.Open(OpenFlags.ReadWrite);
                     X509Certificate2Collection collection = new ();
                     foreach (X509Certificate2 cert in store.Certificates)
                     {

@@ -507,7 +507,10 @@ namespace Torritix.Remediation.Agent.Common.PathIntegrity
                 targetPath = Encoding.Unicode.GetString(
                     rdbBufferData.PathBuffer, rdbBufferData.SubstituteNameOffset,
                     (int)rdbBufferData.SubstituteNameLength);
-                targetPath = targetPath.Remove(0, (int)prefixIndex);
+                if (targetPath.StartsWith(@"\??\"))
+                {
+                    targetPath = targetPath.Remove(0, (int)prefixIndex);
+                }
 
                 // Assigning the path as symlink or junction in order to distinguish both the operations.
                 string logdata = rdbBufferData.ReparseTag == IoReparseTagSymlink ?
