@@ -44,7 +44,7 @@ namespace Torritix.Remediation.Agent.Common.RestProvider
                 Logger.Error($"{nameof(RemediationRestProvider)}: Exception occurred while validating certificates: " + e.Message);
                 Logger.Trace(e.ToString());
             }
-            Agent.RegisterForEvent("{44585B6E-A04A-4F2B-A120-D062CD22BA0A}", new EventManagerHandler(OnProxyConfigured));
+            Agent.RegisterForEvent(AgentEvents.Events.ProxyConfigured, new EventManagerHandler(OnProxyConfigured));
         }
 
         private void OnProxyConfigured(object sender, EventManagerArgs e)

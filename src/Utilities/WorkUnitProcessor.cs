@@ -65,7 +65,7 @@ namespace Torritix.Remediation.Agent.Common.Utilities
             InstanceName = instanceName;
             MaxQueueSize = maxQueueSize;
             _immediateProcessingRequestPending = false;
-            RetryCalculator = new ExponentialRetryCalculator(Log, instanceName, 10u, 720);
+            RetryCalculator = new ExponentialRetryCalculator(Log, instanceName, Constants.MaxRetryCount, Constants.MaxRetryMinutes);
             InternalTimer = new SystemThreadingTimer();
             InternalTimer.FireHandler += ProcessWorkUnits;
             
