@@ -506,10 +506,10 @@ namespace Torritix.Remediation.Agent.Common.PathIntegrity
                 // path in ascii code script.
                 targetPath = Encoding.Unicode.GetString(
                     rdbBufferData.PathBuffer, rdbBufferData.SubstituteNameOffset,
-                    (int)rdbBufferData.SubstituteNameLength);
+                    rdbBufferData.SubstituteNameLength);
                 if (targetPath.StartsWith(@"\??\"))
                 {
-                    targetPath = targetPath.Remove(0, (int)prefixIndex);
+                    targetPath = targetPath.Remove(0, prefixIndex);
                 }
 
                 // Assigning the path as symlink or junction in order to distinguish both the operations.

@@ -91,7 +91,7 @@ namespace Torritix.Remediation.Agent.Common.Utilities
 
             // True only when the error collection is empty; errors are logged only when a logger
             // was passed.
-            return errors.Count == 0 ? true : false;
+            return errors.Count == 0;
         }
     }
 }
