@@ -17,7 +17,7 @@ namespace Torritix.Remediation.Agent.Common
         private static readonly object SyncObject = new();
 
 
-        private static readonly List<(string InitialName, string Prefix)> _manufacturerIntialNameToPrefix = new()
+        private static readonly List<(string InitialName, string Prefix)> _manufacturerInitialNameToPrefix = new()
         {
             (InitialName: "Acer", Prefix: "ACE"),
             (InitialName: "ASUS", Prefix: "ASU"),
@@ -124,7 +124,7 @@ namespace Torritix.Remediation.Agent.Common
         #region Private Methods
         private static string MapManufacturerCode (string manufacturer)
         {
-            return _manufacturerIntialNameToPrefix.FirstOrDefault(item => manufacturer.StartsWith(item.InitialName, StringComparison.OrdinalIgnoreCase)).Prefix ?? "MSC";
+            return _manufacturerInitialNameToPrefix.FirstOrDefault(item => manufacturer.StartsWith(item.InitialName, StringComparison.OrdinalIgnoreCase)).Prefix ?? "MSC";
         }
 
         private void RemoveCertFromStore(string friendlyName)

@@ -8,7 +8,7 @@ namespace Torritix.Remediation.Agent.Common.MicrosoftWrappers
     public interface ISystemThreadingTimer : IDisposable
     {
         /// <summary>
-        /// Event that is fired when the delayBeforeFiring specified for timer_start() has elapsed.
+        /// Event that is fired when the delayBeforeFiring specified for Change() has elapsed.
         /// </summary>
         event SystemThreadingTimerEventHandler FireHandler;
 

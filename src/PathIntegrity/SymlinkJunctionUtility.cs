@@ -132,7 +132,7 @@ namespace Torritix.Remediation.Agent.Common.PathIntegrity
                         {
                             if (validateChildren == true)
                             {
-                                // Use the recursive function ChildPathSymLinkDir and process all the childrens for this directory.
+                                // Use the recursive function IsChildPathSymlinkJunction and process all the childrens for this directory.
                                 pathExists = IsChildPathSymlinkJunction(filePath);
                             }
                         }

@@ -29,7 +29,7 @@ namespace Torritix.Remediation.Agent.Common.Utilities
         private readonly string InstanceName;
 
         /// <summary>
-        /// Instance variable used to hold the number of the time the RetryInMinutes method has been called
+        /// Instance variable used to hold the number of the time the CalculateNextRetry method has been called
         /// </summary>
         private uint _retryCounter;
 
