@@ -108,7 +108,7 @@ namespace Torritix.Remediation.Agent.Common.RestProvider
                                 request.AddFileBytes("filename", content, "ExceptionReporting-" + DateTime.UtcNow.ToShortTimeString() + ".7z", "multipart/form-data");
                             }
                             break;
-                    };
+                    }
                 }
 
                 cancellationToken.ThrowIfCancellationRequested();

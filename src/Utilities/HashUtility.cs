@@ -8,7 +8,8 @@ using System.Security.Cryptography;
 using System.Text;
 
 namespace Torritix.Remediation.Agent.Common.Utilities
-{public static class HashUtility
+{
+    public static class HashUtility
     {
         /// <summary>
         /// A null string makes Encoding.UTF8.GetBytes throw ArgumentNullException; a byte 0x0A is

@@ -35,7 +35,8 @@ namespace Torritix.Remediation.Agent.Common.Utilities
                     // InternetAttemptConnect runs only when InternetGetConnectedState reports a
                     // connection.
                     return Torritix.Remediation.Agent.Common.Interop.RemediationNativeMethods.Instance.InternetGetConnectedState(this._log) &&
-                        Torritix.Remediation.Agent.Common.Interop.RemediationNativeMethods.Instance.InternetAttemptConnect(this._log);                }
+                        Torritix.Remediation.Agent.Common.Interop.RemediationNativeMethods.Instance.InternetAttemptConnect(this._log);
+                }
                 catch (Exception ex)
                 {
                     _log?.Error("NetworkMonitor : " + ex.Message);
